@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using Microsoft.Win32;
+using FMRegisterUtility.Properties;
+namespace FMRegisterUtility
+{
+	internal class FMVersion562 : FmVersion
+	{
+		internal FMVersion562(string installLocation, string regasm) : base(FmVersionId.Version562, "5.62", true, installLocation, regasm, false)
+		{
+		}
+
+		internal FMVersion562(string installLocation, string regasm, string uniqueId) : base(FmVersionId.Version562, uniqueId, true, installLocation, regasm, true)
+		{
+		}
+
+		internal override void RegisterFmAssemblies()
+		{
+			this.RegisterFmAssemblies(true, false);
+		}
+
+		internal override bool UsesBootstrapper
+		{
+			get
+			{
+				return false;
+			}
+		}
+
+		private void ResetVstoLoaderKeys(string officeApp, bool enabled)
+		{
+			RegistryKey currentUser = null;
+			try
+			{
+				currentUser = Registry.CurrentUser.OpenSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\Microsoft\\Office\\{0}\\AddIns\\SASSESExcelAddIn.Connect", new object[]
+				{
+					officeApp
+				}), true);
+				if (currentUser == null)
+				{
+					currentUser = Registry.CurrentUser.CreateSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\Microsoft\\Office\\{0}\\AddIns\\SASSESExcelAddIn.Connect", new object[]
+					{
+						officeApp
+					}));
+				}
+				string value = string.Format(CultureInfo.InvariantCulture, "{0}\\GARRETRA.FM.{1}AddIn.vsto|vstolocal", new object[]
+				{
+					this.InstallLocation,
+					officeApp
+				});
+				try
+				{
+					Switcher.Write("Current User SubKey: " + currentUser.ToString());
+					Switcher.Write("Manifest: " + value);
+				}
+				catch
+				{
+				}
+				currentUser.SetValue("CommandLineSafe", 1, RegistryValueKind.DWord);
+				currentUser.SetValue("Description", string.Format(CultureInfo.InvariantCulture, Resources.VstoAddInDescriptionFormat, new object[]
+				{
+					officeApp
+				}));
+				currentUser.SetValue("FriendlyName", string.Format(CultureInfo.InvariantCulture, Resources.FMVersionFormat, new object[]
+				{
+					this.VersionNumber
+				}));
+				currentUser.SetValue("LoadBehavior", enabled ? 3 : 2, RegistryValueKind.DWord);
+				currentUser.SetValue("Manifest", value);
+				currentUser.SetValue("Version", "5.4");
+			}
+			catch (Exception ex)
+			{
+				Switcher.Write(Resources.UnexpectedError);
+				Switcher.Write(ex.ToString());
+			}
+			finally
+			{
+				if (currentUser != null)
+				{
+					currentUser.Close();
+				}
+			}
+		}
+
+		internal override void Install(List<string> args, FmInstallState originalState)
+		{
+			bool isFmEnabledInExcel = originalState.IsFmEnabledInExcel;
+			OfficeUserSettingsHelper.CleanUserSettings(true, true);
+			this.RegisterFmAssemblies();
+			Switcher.Write("----------------------------------------------------------------------");
+			Switcher.Write("Creating UserSettings keys in LocalMachine");
+			OfficeUserSettingsHelper.CreateUserSettings(new FmInstallState
+			{
+				ActiveVersion = this,
+				IsFmEnabledInExcel = isFmEnabledInExcel
+			});
+			Switcher.Write("----------------------------------------------------------------------");
+			Switcher.Write(string.Empty);
+		}
+
+		internal override void Uninstall()
+		{
+			RegistryHelper.RemoveLoaderKeys(false);
+			OfficeUserSettingsHelper.CleanUserSettings(true, true);
+			OfficeUserSettingsHelper.IncrementUserSettingsCount();
+			base.UnregisterFmAssemblies();
+		}
+
+		internal override void Deactivate()
+		{
+			OfficeUserSettingsHelper.CleanUserSettings(true, true);
+			OfficeUserSettingsHelper.IncrementUserSettingsCount();
+		}
+
+		internal override void Activate(FmInstallState state)
+		{
+			OfficeUserSettingsHelper.CreateUserSettings(state);
+		}
+
+		internal override void UpdateEnabledApplications(FmInstallState newState)
+		{
+			Switcher.Write("----------------------------------------------------------------------");
+			Switcher.Write("Setting LoadBehavior");
+			Switcher.Write("----------------------------------------------------------------------");
+			if (!base.BannedInExcel)
+			{
+				this.ResetVstoLoaderKeys("Excel", newState.IsFmEnabledInExcel);
+				Switcher.Write(string.Format(Resources.AddinKeyReset, "Excel", newState.IsFmEnabledInExcel ? Resources.Enabled : Resources.Disabled));
+			}
+			else
+			{
+				Switcher.Write(string.Format(Resources.AddinKeyReset, "Excel", Resources.Unavailable));
+			}
+			Switcher.Write("----------------------------------------------------------------------");
+		}
+	}
+}

@@ -13,6 +13,11 @@ namespace FMRegisterUtility
 		{
 		}
 
+		internal static void CleanUserSettings()
+		{
+			OfficeUserSettingsHelper.CleanUserSettings(true, true);
+		}
+
 		internal static void CleanUserSettings(bool cleanLocalMachine, bool cleanCurrentUser)
 		{
 			if (Environment.Is64BitOperatingSystem && cleanLocalMachine)

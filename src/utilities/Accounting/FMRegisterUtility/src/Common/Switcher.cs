@@ -143,6 +143,7 @@ namespace FMRegisterUtility
         m_InitializationNeedsToRun = false;
         return;
       }
+      m_InitializationNeedsToRun = true;
       return;
     }
 

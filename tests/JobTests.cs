@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Xml;
 using Microsoft.Win32;
@@ -51,10 +52,14 @@ namespace FMRegisterUtility.Tests
             {
                 File.WriteAllText(utility.AddInFile, "");
                 string regasm = StandIn();
-                File.WriteAllText(Path.Combine(utility.AppFolder, "FMRegisterUtilityOptions.xml"),
-                    "<Locations Install=\"" + utility.Location + "\" Regasm=\"" + regasm + "\" />");
+                string options = Path.Combine(utility.AppFolder, "FMRegisterUtilityOptions.xml");
+                File.WriteAllText(options, "<Locations Install=\"" + utility.Location + "\" Regasm=\"" + regasm + "\" />");
 
-                string output = utility.Run("LOAD", "INSTALL562");
+                // A user who may not write beside the exe still reads the options: the file is made read-only even to root.
+                Process.Start("chattr", "+i \"" + options + "\"").WaitForExit();
+                string output;
+                try { output = utility.Run("LOAD", "INSTALL562"); }
+                finally { Process.Start("chattr", "-i \"" + options + "\"").WaitForExit(); }
 
                 Assert.Contains("Install location: " + utility.Location + "\n", output);
                 Assert.Contains("RegAsm location: " + regasm + "\n", output);
@@ -146,6 +151,7 @@ namespace FMRegisterUtility.Tests
                 Assert.Contains("---\n" + "Unless Office", enabled);
                 Assert.Contains(NeedToFinish, enabled);
                 Assert.Equal(3, Utility.Value(Registry.CurrentUser, Utility.LoaderKey, "LoadBehavior"));
+                Assert.Contains("Excel addin key reset to Enabled.\n", enabled);
                 Assert.Contains("Currently enabled in: Excel\n", utility.Run("HELP"));
 
                 Registry.CurrentUser.CreateSubKey(Utility.AddInKey16).Close();

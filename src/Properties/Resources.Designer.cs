@@ -57,8 +57,7 @@ namespace FMRegisterUtility.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to reset addin key.
-        ///.
+        ///   Looks up a localized string similar to {0} addin key reset to {1}.
         /// </summary>
         internal static string AddinKeyReset {
             get {

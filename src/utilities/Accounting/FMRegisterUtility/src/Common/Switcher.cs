@@ -686,7 +686,7 @@ namespace FMRegisterUtility
 
       try
       {
-        using (FileStream s = new FileStream(retFileName, FileMode.Open))
+        using (FileStream s = new FileStream(retFileName, FileMode.Open, FileAccess.Read))
         {
           XmlTextReader r = new XmlTextReader(s);
           r.XmlResolver = null;

@@ -33,22 +33,12 @@ namespace FMRegisterUtility
 			RegistryKey currentUser = null;
 			try
 			{
-				currentUser = Registry.CurrentUser.OpenSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\Microsoft\\Office\\{0}\\AddIns\\SASSESExcelAddIn.Connect", new object[]
-				{
-					officeApp
-				}), true);
+				currentUser = Registry.CurrentUser.OpenSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\Microsoft\\Office\\{0}\\AddIns\\SASSESExcelAddIn.Connect", officeApp), true);
 				if (currentUser == null)
 				{
-					currentUser = Registry.CurrentUser.CreateSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\Microsoft\\Office\\{0}\\AddIns\\SASSESExcelAddIn.Connect", new object[]
-					{
-						officeApp
-					}));
+					currentUser = Registry.CurrentUser.CreateSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\Microsoft\\Office\\{0}\\AddIns\\SASSESExcelAddIn.Connect", officeApp));
 				}
-				string value = string.Format(CultureInfo.InvariantCulture, "{0}\\GARRETRA.FM.{1}AddIn.vsto|vstolocal", new object[]
-				{
-					this.InstallLocation,
-					officeApp
-				});
+				string value = string.Format(CultureInfo.InvariantCulture, "{0}\\GARRETRA.FM.{1}AddIn.vsto|vstolocal", this.InstallLocation, officeApp);
 				try
 				{
 					Switcher.Write("Current User SubKey: " + currentUser.ToString());
@@ -58,14 +48,8 @@ namespace FMRegisterUtility
 				{
 				}
 				currentUser.SetValue("CommandLineSafe", 1, RegistryValueKind.DWord);
-				currentUser.SetValue("Description", string.Format(CultureInfo.InvariantCulture, Resources.VstoAddInDescriptionFormat, new object[]
-				{
-					officeApp
-				}));
-				currentUser.SetValue("FriendlyName", string.Format(CultureInfo.InvariantCulture, Resources.FMVersionFormat, new object[]
-				{
-					this.VersionNumber
-				}));
+				currentUser.SetValue("Description", string.Format(CultureInfo.InvariantCulture, Resources.VstoAddInDescriptionFormat, officeApp));
+				currentUser.SetValue("FriendlyName", string.Format(CultureInfo.InvariantCulture, Resources.FMVersionFormat, this.VersionNumber));
 				currentUser.SetValue("LoadBehavior", enabled ? 3 : 2, RegistryValueKind.DWord);
 				currentUser.SetValue("Manifest", value);
 				currentUser.SetValue("Version", "5.4");

@@ -140,22 +140,12 @@ namespace FMRegisterUtility
 		{
 			if (!onlyCreateDeleteKeys)
 			{
-				string value = string.Format(CultureInfo.InvariantCulture, "{0}\\GARRETRA.FM.{1}AddIn.vsto|vstolocal", new object[]
-				{
-					installLocation,
-					officeApp
-				});
+				string value = string.Format(CultureInfo.InvariantCulture, "{0}\\GARRETRA.FM.{1}AddIn.vsto|vstolocal", installLocation, officeApp);
 				using (RegistryKey registryKey = baseKey.CreateSubKey(string.Format("Create\\Software\\Microsoft\\Office\\{0}\\Addins\\SASSESExcelAddIn.Connect", officeApp)))
 				{
 					registryKey.SetValue("CommandLineSafe", 1, RegistryValueKind.DWord);
-					registryKey.SetValue("Description", string.Format(CultureInfo.InvariantCulture, Properties.Resources.VstoAddInDescriptionFormat, new object[]
-					{
-						"Excel"
-					}));
-					registryKey.SetValue("FriendlyName", string.Format(CultureInfo.InvariantCulture, Properties.Resources.FMVersionFormat, new object[]
-					{
-						versionNumber
-					}));
+					registryKey.SetValue("Description", string.Format(CultureInfo.InvariantCulture, Properties.Resources.VstoAddInDescriptionFormat, "Excel"));
+					registryKey.SetValue("FriendlyName", string.Format(CultureInfo.InvariantCulture, Properties.Resources.FMVersionFormat, versionNumber));
 					registryKey.SetValue("LoadBehavior", enabled ? 3 : 2, RegistryValueKind.DWord);
 					registryKey.SetValue("Manifest", value);
 					registryKey.SetValue("Version", "5.62");

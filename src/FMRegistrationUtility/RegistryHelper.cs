@@ -27,18 +27,15 @@ namespace FMRegisterUtility
 					using (Registry.ClassesRoot.OpenSubKey("CLSID", true))
 					{
 					}
-					using (Registry.LocalMachine.OpenSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\GARRETRA Institute Inc.\\Financial Management Add-In for Microsoft Office\\{0}", new object[]
-					{
-						"5.3"
-					}), true))
+					using (Registry.LocalMachine.OpenSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\GARRETRA Institute Inc.\\Financial Management Add-In for Microsoft Office\\{0}", "5.3"), true))
 					{
 					}
-					RegistryHelper.s_RegistryPermission = new bool?(true);
+					RegistryHelper.s_RegistryPermission = true;
 				}
 				catch (SecurityException)
 				{
 					Switcher.Write(Resources.NoRegistryPermission);
-					RegistryHelper.s_RegistryPermission = new bool?(false);
+					RegistryHelper.s_RegistryPermission = false;
 				}
 				return RegistryHelper.s_RegistryPermission.Value;
 			}
@@ -68,10 +65,7 @@ namespace FMRegisterUtility
 
 		internal static RegistryKey GetVersionKeyFromLocalMachine(string version, bool writable)
 		{
-			string name = string.Format(CultureInfo.InvariantCulture, "Software\\GARRETRA Institute Inc.\\Financial Management Add-In for Microsoft Office\\{0}", new object[]
-			{
-				version
-			});
+			string name = string.Format(CultureInfo.InvariantCulture, "Software\\GARRETRA Institute Inc.\\Financial Management Add-In for Microsoft Office\\{0}", version);
 			try
 			{
 				Switcher.Write("Open the following registry key " + name + "\r\n");
@@ -82,10 +76,7 @@ namespace FMRegisterUtility
 			RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(name, writable);
 			if (registryKey == null)
 			{
-				registryKey = Registry.LocalMachine.OpenSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\Wow6432Node\\GARRETRA Institute Inc.\\Financial Management Add-In for Microsoft Office\\{0}", new object[]
-				{
-					version
-				}), writable);
+				registryKey = Registry.LocalMachine.OpenSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\Wow6432Node\\GARRETRA Institute Inc.\\Financial Management Add-In for Microsoft Office\\{0}", version), writable);
 			}
 			return registryKey;
 		}
@@ -103,10 +94,7 @@ namespace FMRegisterUtility
 			version = "";
 			foreach (string value in array)
 			{
-				string name = string.Format(CultureInfo.InvariantCulture, "Software\\Microsoft\\Office\\{0}\\Excel\\InstallRoot", new object[]
-				{
-					value
-				});
+				string name = string.Format(CultureInfo.InvariantCulture, "Software\\Microsoft\\Office\\{0}\\Excel\\InstallRoot", value);
 				if (Registry.LocalMachine.OpenSubKey(name, false) != null)
 				{
 					version = value;

@@ -30,29 +30,29 @@ namespace FMRegisterUtility
 
 		private void ResetVstoLoaderKeys(string officeApp, bool enabled)
 		{
-			RegistryKey currentUser = null;
+			RegistryKey connectKey = null;
 			try
 			{
-				currentUser = Registry.CurrentUser.OpenSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\Microsoft\\Office\\{0}\\AddIns\\SASSESExcelAddIn.Connect", officeApp), true);
-				if (currentUser == null)
+				connectKey = Registry.CurrentUser.OpenSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\Microsoft\\Office\\{0}\\AddIns\\SASSESExcelAddIn.Connect", officeApp), true);
+				if (connectKey == null)
 				{
-					currentUser = Registry.CurrentUser.CreateSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\Microsoft\\Office\\{0}\\AddIns\\SASSESExcelAddIn.Connect", officeApp));
+					connectKey = Registry.CurrentUser.CreateSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\Microsoft\\Office\\{0}\\AddIns\\SASSESExcelAddIn.Connect", officeApp));
 				}
-				string value = string.Format(CultureInfo.InvariantCulture, "{0}\\GARRETRA.FM.{1}AddIn.vsto|vstolocal", this.InstallLocation, officeApp);
+				string manifest = string.Format(CultureInfo.InvariantCulture, "{0}\\GARRETRA.FM.{1}AddIn.vsto|vstolocal", this.InstallLocation, officeApp);
 				try
 				{
-					Switcher.Write("Current User SubKey: " + currentUser.ToString());
-					Switcher.Write("Manifest: " + value);
+					Switcher.Write("Current User SubKey: " + connectKey.ToString());
+					Switcher.Write("Manifest: " + manifest);
 				}
 				catch
 				{
 				}
-				currentUser.SetValue("CommandLineSafe", 1, RegistryValueKind.DWord);
-				currentUser.SetValue("Description", string.Format(CultureInfo.InvariantCulture, Resources.VstoAddInDescriptionFormat, officeApp));
-				currentUser.SetValue("FriendlyName", string.Format(CultureInfo.InvariantCulture, Resources.FMVersionFormat, this.VersionNumber));
-				currentUser.SetValue("LoadBehavior", enabled ? 3 : 2, RegistryValueKind.DWord);
-				currentUser.SetValue("Manifest", value);
-				currentUser.SetValue("Version", "5.4");
+				connectKey.SetValue("CommandLineSafe", 1, RegistryValueKind.DWord);
+				connectKey.SetValue("Description", string.Format(CultureInfo.InvariantCulture, Resources.VstoAddInDescriptionFormat, officeApp));
+				connectKey.SetValue("FriendlyName", string.Format(CultureInfo.InvariantCulture, Resources.FMVersionFormat, this.VersionNumber));
+				connectKey.SetValue("LoadBehavior", enabled ? 3 : 2, RegistryValueKind.DWord);
+				connectKey.SetValue("Manifest", manifest);
+				connectKey.SetValue("Version", "5.4");
 			}
 			catch (Exception ex)
 			{
@@ -61,9 +61,9 @@ namespace FMRegisterUtility
 			}
 			finally
 			{
-				if (currentUser != null)
+				if (connectKey != null)
 				{
-					currentUser.Close();
+					connectKey.Close();
 				}
 			}
 		}
@@ -89,7 +89,7 @@ namespace FMRegisterUtility
 			RegistryHelper.RemoveLoaderKeys(false);
 			OfficeUserSettingsHelper.CleanUserSettings(true, true);
 			OfficeUserSettingsHelper.IncrementUserSettingsCount();
-			base.UnregisterFmAssemblies();
+			this.UnregisterFmAssemblies();
 		}
 
 		internal override void Deactivate()
@@ -108,7 +108,7 @@ namespace FMRegisterUtility
 			Switcher.Write("----------------------------------------------------------------------");
 			Switcher.Write("Setting LoadBehavior");
 			Switcher.Write("----------------------------------------------------------------------");
-			if (!base.BannedInExcel)
+			if (!this.BannedInExcel)
 			{
 				this.ResetVstoLoaderKeys("Excel", newState.IsFmEnabledInExcel);
 				Switcher.Write(string.Format(Resources.AddinKeyReset, "Excel", newState.IsFmEnabledInExcel ? Resources.Enabled : Resources.Disabled));

@@ -39,21 +39,21 @@ namespace FMRegisterUtility
 		{
 			if (cleanCurrentUser)
 			{
-				using (RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(userSettingsKeyName, true))
+				using (RegistryKey userSettingsKey = Registry.CurrentUser.OpenSubKey(userSettingsKeyName, true))
 				{
-					if (registryKey != null)
+					if (userSettingsKey != null)
 					{
-						OfficeUserSettingsHelper.CleanUserSettings(registryKey, false);
+						OfficeUserSettingsHelper.CleanUserSettings(userSettingsKey, false);
 					}
 				}
 			}
 			if (cleanLocalMachine && RegistryHelper.RegistryPermission)
 			{
-				using (RegistryKey registryKey2 = Registry.LocalMachine.OpenSubKey(userSettingsKeyName, true))
+				using (RegistryKey userSettingsKey = Registry.LocalMachine.OpenSubKey(userSettingsKeyName, true))
 				{
-					if (registryKey2 != null)
+					if (userSettingsKey != null)
 					{
-						OfficeUserSettingsHelper.CleanUserSettings(registryKey2, true);
+						OfficeUserSettingsHelper.CleanUserSettings(userSettingsKey, true);
 					}
 				}
 			}
@@ -61,19 +61,19 @@ namespace FMRegisterUtility
 
 		private static void CleanUserSettings(RegistryKey userSettingsKey, bool onlyDeleteCreateTree)
 		{
-			foreach (string text in userSettingsKey.GetSubKeyNames())
+			foreach (string subKeyName in userSettingsKey.GetSubKeyNames())
 			{
-				if (string.Compare("GARRETRA Financial Management Add-In for Microsoft Office", text, StringComparison.OrdinalIgnoreCase) == 0)
+				if (string.Compare("GARRETRA Financial Management Add-In for Microsoft Office", subKeyName, StringComparison.OrdinalIgnoreCase) == 0)
 				{
 					if (onlyDeleteCreateTree)
 					{
-						using (RegistryKey registryKey = userSettingsKey.OpenSubKey(text, true))
+						using (RegistryKey fmKey = userSettingsKey.OpenSubKey(subKeyName, true))
 						{
-							foreach (string text2 in registryKey.GetSubKeyNames())
+							foreach (string fmSubKeyName in fmKey.GetSubKeyNames())
 							{
-								if (string.Compare(text2, "Create", StringComparison.OrdinalIgnoreCase) == 0)
+								if (string.Compare(fmSubKeyName, "Create", StringComparison.OrdinalIgnoreCase) == 0)
 								{
-									registryKey.DeleteSubKeyTree(text2);
+									fmKey.DeleteSubKeyTree(fmSubKeyName);
 									break;
 								}
 							}
@@ -81,7 +81,7 @@ namespace FMRegisterUtility
 					}
 					else
 					{
-						userSettingsKey.DeleteSubKeyTree(text);
+						userSettingsKey.DeleteSubKeyTree(subKeyName);
 					}
 				}
 			}
@@ -111,25 +111,25 @@ namespace FMRegisterUtility
 
 		private static void CreateUserSettings(FmInstallState state, string userSettingsKeyName)
 		{
-			using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(userSettingsKeyName, true))
+			using (RegistryKey existingKey = Registry.LocalMachine.OpenSubKey(userSettingsKeyName, true))
 			{
-				if (registryKey == null && userSettingsKeyName.Contains("16.0"))
+				if (existingKey == null && userSettingsKeyName.Contains("16.0"))
 				{
 					Registry.LocalMachine.CreateSubKey(userSettingsKeyName);
 				}
-				else if (registryKey == null && userSettingsKeyName.Contains("19.0"))
+				else if (existingKey == null && userSettingsKeyName.Contains("19.0"))
 				{
 					Registry.LocalMachine.CreateSubKey(userSettingsKeyName);
 				}
-				using (RegistryKey registryKey2 = Registry.LocalMachine.OpenSubKey(userSettingsKeyName, true))
+				using (RegistryKey userSettingsKey = Registry.LocalMachine.OpenSubKey(userSettingsKeyName, true))
 				{
-					if (registryKey2 != null)
+					if (userSettingsKey != null)
 					{
-						using (RegistryKey registryKey3 = registryKey2.CreateSubKey("GARRETRA Financial Management Add-In for Microsoft Office", RegistryKeyPermissionCheck.ReadWriteSubTree))
+						using (RegistryKey fmKey = userSettingsKey.CreateSubKey("GARRETRA Financial Management Add-In for Microsoft Office", RegistryKeyPermissionCheck.ReadWriteSubTree))
 						{
-							OfficeUserSettingsHelper.IncrementUserSettingsCount(registryKey3);
-							OfficeUserSettingsHelper.CreateUserSettings(registryKey3, state.ActiveVersion.InstallLocation, state.ActiveVersion.VersionNumber, "Excel", state.IsFmEnabledInExcel, state.ActiveVersion.BannedInExcel);
-							OfficeUserSettingsHelper.SetupVstoSecurityKeys(registryKey3, state.ActiveVersion.InstallLocation);
+							OfficeUserSettingsHelper.IncrementUserSettingsCount(fmKey);
+							OfficeUserSettingsHelper.CreateUserSettings(fmKey, state.ActiveVersion.InstallLocation, state.ActiveVersion.VersionNumber, "Excel", state.IsFmEnabledInExcel, state.ActiveVersion.BannedInExcel);
+							OfficeUserSettingsHelper.SetupVstoSecurityKeys(fmKey, state.ActiveVersion.InstallLocation);
 						}
 					}
 				}
@@ -140,15 +140,15 @@ namespace FMRegisterUtility
 		{
 			if (!onlyCreateDeleteKeys)
 			{
-				string value = string.Format(CultureInfo.InvariantCulture, "{0}\\GARRETRA.FM.{1}AddIn.vsto|vstolocal", installLocation, officeApp);
-				using (RegistryKey registryKey = baseKey.CreateSubKey(string.Format("Create\\Software\\Microsoft\\Office\\{0}\\Addins\\SASSESExcelAddIn.Connect", officeApp)))
+				string manifest = string.Format(CultureInfo.InvariantCulture, "{0}\\GARRETRA.FM.{1}AddIn.vsto|vstolocal", installLocation, officeApp);
+				using (RegistryKey connectKey = baseKey.CreateSubKey(string.Format("Create\\Software\\Microsoft\\Office\\{0}\\Addins\\SASSESExcelAddIn.Connect", officeApp)))
 				{
-					registryKey.SetValue("CommandLineSafe", 1, RegistryValueKind.DWord);
-					registryKey.SetValue("Description", string.Format(CultureInfo.InvariantCulture, Properties.Resources.VstoAddInDescriptionFormat, "Excel"));
-					registryKey.SetValue("FriendlyName", string.Format(CultureInfo.InvariantCulture, Properties.Resources.FMVersionFormat, versionNumber));
-					registryKey.SetValue("LoadBehavior", enabled ? 3 : 2, RegistryValueKind.DWord);
-					registryKey.SetValue("Manifest", value);
-					registryKey.SetValue("Version", "5.62");
+					connectKey.SetValue("CommandLineSafe", 1, RegistryValueKind.DWord);
+					connectKey.SetValue("Description", string.Format(CultureInfo.InvariantCulture, Properties.Resources.VstoAddInDescriptionFormat, "Excel"));
+					connectKey.SetValue("FriendlyName", string.Format(CultureInfo.InvariantCulture, Properties.Resources.FMVersionFormat, versionNumber));
+					connectKey.SetValue("LoadBehavior", enabled ? 3 : 2, RegistryValueKind.DWord);
+					connectKey.SetValue("Manifest", manifest);
+					connectKey.SetValue("Version", "5.62");
 				}
 			}
 			baseKey.CreateSubKey(string.Format("Delete\\Software\\Microsoft\\Office\\{0}\\Addins\\SASSESExcelAddIn.Connect", officeApp));
@@ -156,25 +156,25 @@ namespace FMRegisterUtility
 
 		internal static void IncrementUserSettingsCount()
 		{
-			List<string> list = new List<string>();
+			List<string> fmKeyNames = new List<string>();
 			if (Environment.Is64BitOperatingSystem)
 			{
-				list.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\12.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
-				list.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\14.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
-				list.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\15.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
-				list.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\16.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
-				list.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\19.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
+				fmKeyNames.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\12.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
+				fmKeyNames.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\14.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
+				fmKeyNames.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\15.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
+				fmKeyNames.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\16.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
+				fmKeyNames.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\19.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
 			}
-			list.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\12.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
-			list.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\14.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
-			list.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\15.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
-			list.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\16.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
-			list.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\19.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
-			foreach (string name in list)
+			fmKeyNames.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\12.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
+			fmKeyNames.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\14.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
+			fmKeyNames.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\15.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
+			fmKeyNames.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\16.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
+			fmKeyNames.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\19.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
+			foreach (string fmKeyName in fmKeyNames)
 			{
-				using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(name, true))
+				using (RegistryKey fmKey = Registry.LocalMachine.OpenSubKey(fmKeyName, true))
 				{
-					OfficeUserSettingsHelper.IncrementUserSettingsCount(registryKey);
+					OfficeUserSettingsHelper.IncrementUserSettingsCount(fmKey);
 				}
 			}
 		}
@@ -185,16 +185,16 @@ namespace FMRegisterUtility
 			{
 				return;
 			}
-			int num = (int)fmKey.GetValue("Count", 0);
+			int count = (int)fmKey.GetValue("Count", 0);
 			try
 			{
 				Switcher.Write("HKLM UserSetting Key " + fmKey.ToString());
-				Switcher.Write("User Setting Count " + num.ToString());
+				Switcher.Write("User Setting Count " + count.ToString());
 			}
 			catch
 			{
 			}
-			fmKey.SetValue("Count", num + 1);
+			fmKey.SetValue("Count", count + 1);
 		}
 
 		private static void SetupVstoSecurityKeys(RegistryKey baseKey, string installLocation)

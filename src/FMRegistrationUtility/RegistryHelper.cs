@@ -83,7 +83,7 @@ namespace FMRegisterUtility
 
 		internal static bool IsExcel64bit(out string version)
 		{
-			string[] array = new string[]
+			string[] officeVersions = new string[]
 			{
 				"19.0",
 				"16.0",
@@ -92,12 +92,12 @@ namespace FMRegisterUtility
 				"12.0"
 			};
 			version = "";
-			foreach (string value in array)
+			foreach (string officeVersion in officeVersions)
 			{
-				string name = string.Format(CultureInfo.InvariantCulture, "Software\\Microsoft\\Office\\{0}\\Excel\\InstallRoot", value);
+				string name = string.Format(CultureInfo.InvariantCulture, "Software\\Microsoft\\Office\\{0}\\Excel\\InstallRoot", officeVersion);
 				if (Registry.LocalMachine.OpenSubKey(name, false) != null)
 				{
-					version = value;
+					version = officeVersion;
 					Switcher.Write("IsExcel64bit: True");
 					return true;
 				}

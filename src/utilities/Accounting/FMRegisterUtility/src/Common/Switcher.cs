@@ -48,8 +48,8 @@ namespace FMRegisterUtility
         regasmLocation = m_ConfigValues.RegasmLocation;
       else
       {
-        string bitNess = "";
-        if (Environment.Is64BitOperatingSystem && RegistryHelper.IsExcel64bit(out bitNess))
+        string excelVersion = "";
+        if (Environment.Is64BitOperatingSystem && RegistryHelper.IsExcel64bit(out excelVersion))
           regasmLocation = Path.Combine(System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory(), "regasm");
         else
         {

@@ -159,17 +159,17 @@ namespace FMRegisterUtility
 			List<string> fmKeyNames = new List<string>();
 			if (Environment.Is64BitOperatingSystem)
 			{
-				fmKeyNames.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\12.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
-				fmKeyNames.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\14.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
-				fmKeyNames.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\15.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
-				fmKeyNames.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\16.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
-				fmKeyNames.Add(string.Format("{0}\\{1}", "SOFTWARE\\Wow6432Node\\Microsoft\\Office\\19.0\\User Settings", "GARRETRA Financial Management Add-In for Microsoft Office"));
+				fmKeyNames.Add(string.Format("{0}\\{1}", StaticStrings.Office12UserSettings_Wow6432Node, StaticStrings.UserSettingsRoot));
+				fmKeyNames.Add(string.Format("{0}\\{1}", StaticStrings.Office14UserSettings_Wow6432Node, StaticStrings.UserSettingsRoot));
+				fmKeyNames.Add(string.Format("{0}\\{1}", StaticStrings.Office15UserSettings_Wow6432Node, StaticStrings.UserSettingsRoot));
+				fmKeyNames.Add(string.Format("{0}\\{1}", StaticStrings.Office16UserSettings_Wow6432Node, StaticStrings.UserSettingsRoot));
+				fmKeyNames.Add(string.Format("{0}\\{1}", StaticStrings.Office19UserSettings_Wow6432Node, StaticStrings.UserSettingsRoot));
 			}
-			fmKeyNames.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\12.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
-			fmKeyNames.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\14.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
-			fmKeyNames.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\15.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
-			fmKeyNames.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\16.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
-			fmKeyNames.Add(string.Format("{0}\\{1}", "Software\\Microsoft\\Office\\19.0\\User Settings\\", "GARRETRA Financial Management Add-In for Microsoft Office"));
+			fmKeyNames.Add(string.Format("{0}\\{1}", StaticStrings.Office12UserSettings, StaticStrings.UserSettingsRoot));
+			fmKeyNames.Add(string.Format("{0}\\{1}", StaticStrings.Office14UserSettings, StaticStrings.UserSettingsRoot));
+			fmKeyNames.Add(string.Format("{0}\\{1}", StaticStrings.Office15UserSettings, StaticStrings.UserSettingsRoot));
+			fmKeyNames.Add(string.Format("{0}\\{1}", StaticStrings.Office16UserSettings, StaticStrings.UserSettingsRoot));
+			fmKeyNames.Add(string.Format("{0}\\{1}", StaticStrings.Office19UserSettings, StaticStrings.UserSettingsRoot));
 			foreach (string fmKeyName in fmKeyNames)
 			{
 				using (RegistryKey fmKey = Registry.LocalMachine.OpenSubKey(fmKeyName, true))

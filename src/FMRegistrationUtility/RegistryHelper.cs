@@ -27,7 +27,7 @@ namespace FMRegisterUtility
 					using (Registry.ClassesRoot.OpenSubKey("CLSID", true))
 					{
 					}
-					using (Registry.LocalMachine.OpenSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\GARRETRA Institute Inc.\\Financial Management Add-In for Microsoft Office\\{0}", "5.3"), true))
+					using (Registry.LocalMachine.OpenSubKey(string.Format(CultureInfo.InvariantCulture, "Software\\GARRETRA Institute Inc.\\Financial Management Add-In for Microsoft Office\\{0}", StaticStrings.Version53), true))
 					{
 					}
 					RegistryHelper.s_RegistryPermission = true;

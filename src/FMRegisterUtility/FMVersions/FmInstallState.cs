@@ -21,7 +21,7 @@ namespace FMRegisterUtility
 
                 if (this.IsFmEnabledInExcel)
                 {
-                    output.Append(string.Format("{0}, ", "Excel"));
+                    output.Append(string.Format("{0}, ", StaticStrings.Excel));
                 }
 
                 if (output.Length > 2)

@@ -35,7 +35,7 @@ namespace FMRegisterUtility
 
                 if (!this.BannedInExcel)
                 {
-                    output.Append(string.Format("{0}, ", "Excel"));
+                    output.Append(string.Format("{0}, ", StaticStrings.Excel));
                 }
 
                 if (output.Length > 2)

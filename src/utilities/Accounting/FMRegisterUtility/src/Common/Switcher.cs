@@ -54,8 +54,8 @@ namespace FMRegisterUtility
         else
         {
           string windows = Environment.GetEnvironmentVariable("windir");
-          if (Directory.Exists(String.Format(CultureInfo.InvariantCulture, "{0}\\Microsoft.NET\\Framework\\{1}", windows, "v4.0.30319")))
-            regasmLocation = String.Format(CultureInfo.InvariantCulture, "{0}\\Microsoft.NET\\Framework\\{1}\\regasm", windows, "v4.0.30319");
+          if (Directory.Exists(String.Format(CultureInfo.InvariantCulture, "{0}\\Microsoft.NET\\Framework\\{1}", windows, StaticStrings.DotNet)))
+            regasmLocation = String.Format(CultureInfo.InvariantCulture, "{0}\\Microsoft.NET\\Framework\\{1}\\regasm", windows, StaticStrings.DotNet);
           else
             regasmLocation = Path.Combine(System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory(), "regasm");
         }
@@ -97,7 +97,7 @@ namespace FMRegisterUtility
       try
       {
         if (OriginalState.ActiveVersion.IsVsto)
-          connectKey = Registry.CurrentUser.OpenSubKey(String.Format(CultureInfo.InvariantCulture, @"Software\Microsoft\Office\{0}\AddIns\SASSESExcelAddIn.Connect", "Excel"));
+          connectKey = Registry.CurrentUser.OpenSubKey(String.Format(CultureInfo.InvariantCulture, @"Software\Microsoft\Office\{0}\AddIns\SASSESExcelAddIn.Connect", StaticStrings.Excel));
 
         int val = 0;
         if (connectKey != null)
@@ -651,9 +651,9 @@ namespace FMRegisterUtility
         }
         else
         {
-          string startPath = string.Format("Software\\GARRETRA Institute Inc.\\Financial Management Add-In for Microsoft Office\\{0}", "5.62");
-          string installInfo = string.Format(" Install registry key: {0}\\{1} ", startPath, "InstallLocation");
-          string installEx = string.Format(" Install =  {0}\\{1} ", @"C:\Program Files\GARRETRAHome\GARRETRAFinancialManagement\Add-InforMicrosoftExcel", "5.62");
+          string startPath = string.Format("Software\\GARRETRA Institute Inc.\\Financial Management Add-In for Microsoft Office\\{0}", StaticStrings.CurrentVersion);
+          string installInfo = string.Format(" Install registry key: {0}\\{1} ", startPath, StaticStrings.InstallLocation);
+          string installEx = string.Format(" Install =  {0}\\{1} ", @"C:\Program Files\GARRETRAHome\GARRETRAFinancialManagement\Add-InforMicrosoftExcel", StaticStrings.CurrentVersion);
 
           w.WriteComment(installInfo);
           w.WriteComment(installEx);

@@ -60,7 +60,6 @@ namespace FMRegisterUtility
     public override void WriteLine(string msg)
     {
       msg = _IndentMessage(msg);
-      msg = _IndentMessage(msg);
 
       if (TraceToFile)
       {
